@@ -17,19 +17,19 @@ namespace OleDbCmd
         private const string c_sCreateTableSQLPattern = @"^\s*(CREATE|ALTER)\s+(TABLE|VIEW)\s+.*;";
 
         // Pattern for SET PROPERTY OF TABLE statement
-        private const string c_sPropertyOfTableSQLPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-1_]*\]|[A-Za-z_][A-Za-z0-1_]*)\s*\=\s*('.*'|[+-]{0,1}[0-9]*\.{0,1}[0-9]*)\s*$";
+        private const string c_sPropertyOfTableSQLPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)\s*\=\s*('.*'|[+-]{0,1}[0-9]*\.{0,1}[0-9]*)\s*$";
 
         // Pattern for SET PROPERTY IN FIELD statement
-        private const string c_sPropertyOfFieldInSQLPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-1_]*\]|[A-Za-z_][A-Za-z0-1_]*)\s*\=\s*('.*'|[+-]{0,1}[0-9]*\.{0,1}[0-9]*)\s+FOR\s+(\[[A-Za-z_][ A-Za-z0-1_]*\]|[A-Za-z_][A-Za-z0-1_]*)\s*$";
+        private const string c_sPropertyOfFieldInSQLPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)\s*\=\s*('.*'|[+-]{0,1}[0-9]*\.{0,1}[0-9]*)\s+FOR\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)\s*$";
 
         // Pattern for CREATE LINKED TABLE statement
-        private const string c_sLinkedTableCreateSQLPattern = @"^\s*(FOR)\s+(\[[A-Za-z_][ A-Za-z0-1_]*\]|[A-Za-z_][A-Za-z0-1_]*)\s+WITH\s+(DATASOURCE|PROVIDER)\s+'(.*)'\s*$";
+        private const string c_sLinkedTableCreateSQLPattern = @"^\s*(FOR)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)\s+WITH\s+(DATASOURCE|PROVIDER)\s+'(.*)'\s*$";
 
         // Pattern for ALTER LINKED TABLE statement
         private const string c_sLinkedTableAlterSQLPattern = @"^\s*WITH\s+(DATASOURCE|PROVIDER)\s+'(.*)'\s*$";
 
         // Pattern for SET FIELD = FILE statement
-        private const string c_sTablefieldPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-1_]*\]|[A-Za-z_][A-Za-z0-1_]*)\s*\=\s*FILE\s+'([^']*)'\s+WHERE\s+\{([^}]*)\}\s*$";
+        private const string c_sTablefieldPattern = @"^\s*(SET)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)\s*\=\s*FILE\s+'([^']*)'\s+WHERE\s+\{([^}]*)\}\s*$";
 
         public OleDbTextEngine()
         {
@@ -349,7 +349,7 @@ namespace OleDbCmd
             switch (m_OutputMode)
             {
                 case E_OutputMode.OutputCSV:
-                    m_ResultBuffer += ",";
+                    m_ResultBuffer += m_sSep;
                     break;
                 case E_OutputMode.OutputTSV:
                     m_ResultBuffer += "\t";
@@ -430,9 +430,10 @@ namespace OleDbCmd
                 switch (m_nXmlStyle)
                 {
                     default:
-                        // Any XmlStyle other than 2 gives <column index="n"> or <item index="n">
-                        // elements.
-                        m_ResultBuffer = m_ResultBuffer + "<" + sFieldType + " index=\"" + nIndex.ToString() + "\">" + MakeXmlText(sOutput) + "</" + sFieldType + ">\r\n";
+                        // Any XmlStyle other than 2 gives <column index="n"> elements, and items
+                        // as elements named by XmlItem (default <item index="n">).
+                        string sTag = (sFieldType == "item") ? m_sXmlItem : sFieldType;
+                        m_ResultBuffer = m_ResultBuffer + "<" + sTag + " index=\"" + nIndex.ToString() + "\">" + MakeXmlText(sOutput) + "</" + sTag + ">\r\n";
                         break;
                     case 2:
                         // Style 2 writes no header elements; column names are only remembered so
@@ -870,8 +871,7 @@ namespace OleDbCmd
                                     var m1 = matchColl1[0];
                                     sCode = GetDelimitedName(m1.Groups[2].Value);
                                     // Values are stored as matched text, including the quotes of a
-                                    // quoted value. Names in these sub-patterns only allow the
-                                    // digits 0 and 1.
+                                    // quoted value.
                                     sValue = m1.Groups[3].Value;
                                     if (InADOPropCollection(catalog.Tables[sName].Properties, sCode))
                                     {
