@@ -1,0 +1,75 @@
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace OleDbCmd.Tests
+{
+    public class OutputTests : ProgramRun
+    {
+        [Fact]
+        public void CsvQuotesFieldsHoldingTheSeparator()
+        {
+            string db = MakeDb();
+            Assert.Equal(0, Run("/file=" + db, "/CSV", "/sep=;", "/cmd=SELECT id, name FROM t"));
+            Assert.Equal("id;name\n1;\"a;b\"\n2;x,\"\"y\"\"\n[2 row(s)]\n\n", Output);
+        }
+
+        [Fact]
+        public void XmlNamesRootRowAndItemElements()
+        {
+            string db = MakeDb();
+            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlRoot=rows", "/xmlRow=r", "/xmlItem=f", "/cmd=SELECT id, '<&>' AS v FROM t WHERE id = 1"));
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n<rows>\n<column index=\"0\">id</column>\n\n<column index=\"1\">v</column>\n\n"
+                + "<r>\n<f index=\"0\">1</f>\n\n<f index=\"1\">&lt;&amp;&gt;</f>\n</r>\n</rows>\n\n", Output);
+        }
+
+        [Fact]
+        public void XmlStyleTwoNamesItemsAfterTheirColumns()
+        {
+            string db = MakeDb();
+            Assert.Equal(0, Run("/file=" + db, "/XML=2", "/cmd=SELECT id AS [the id] FROM t WHERE id = 2"));
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n<oledbcmdOutput>\n\n<row>\n<the_id>2</the_id>\n</row>\n</oledbcmdOutput>\n\n", Output);
+        }
+
+        [Fact]
+        public void XmlFileIsWrittenInTheNamedEncoding()
+        {
+            string db = MakeDb();
+            string file = PathOf("out.xml");
+            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlEncoding=iso-8859-1", "/xmlFile=" + file, "/nohead", "/cmd=SELECT 'é' AS v"));
+            string xml = File.ReadAllText(file, Encoding.Latin1);
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>\r\n<oledbcmdOutput>\r\n<row>\r\n<item index=\"0\">é</item>\r\n</row>\r\n</oledbcmdOutput>\r\n", xml);
+            Assert.Equal(xml.Length, new FileInfo(file).Length);
+            Assert.Equal(xml.Length + " characters written to file '" + file + "'\n", Output);
+        }
+
+        [Fact]
+        public void EmitEmptyWritesTheHeaderOfAnEmptyResult()
+        {
+            string db = MakeDb();
+            Assert.Equal(0, Run("/file=" + db, "/emitEmpty", "/cmd=SELECT id, name FROM t WHERE id = 0"));
+            Assert.Equal("id\tname\n[0 row(s)]\n\n", Output);
+        }
+
+        [Fact]
+        public void DatesAndBooleansTakeTheirFormats()
+        {
+            string db = MakeDb();
+            Assert.Equal(0, Run("/file=" + db, "/cmd=SELECT born, ok FROM t WHERE id = 1"));
+            Assert.Equal("born\tok\n2024-01-05 03:04:05 PM\t1\n[1 row(s)]\n\n", Output);
+            Assert.Equal(0, Run("/file=" + db, "/dateFormat=yyyy", "/boolText=T+F+X", "/cmd=SELECT born, ok FROM t ORDER BY id"));
+            Assert.Equal("born\tok\n2024\tT\n\tF\n[2 row(s)]\n\n", Output);
+        }
+
+        [Fact]
+        public void BinaryFieldsAreWrittenToFilesFromTheOffset()
+        {
+            string db = MakeDb();
+            string prefix = PathOf("Bin");
+            Assert.Equal(0, Run("/file=" + db, "/binPrefix=" + prefix, "/binType=txt", "/binOffset=2", "/nohead", "/quiet",
+                "/cmd=UPDATE t SET pic = x'0000414243' WHERE id = 1; SELECT pic FROM t ORDER BY id"));
+            Assert.Equal(prefix + "[0]pic.txt\n\n\n", Output);
+            Assert.Equal("ABC", File.ReadAllText(prefix + "[0]pic.txt"));
+        }
+    }
+}
