@@ -153,6 +153,7 @@ namespace OleDbCmd
 
 		static int Main(string[] args)
 		{
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 			int nRet = 0;
 
 			try

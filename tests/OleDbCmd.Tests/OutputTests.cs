@@ -36,10 +36,11 @@ namespace OleDbCmd.Tests
         {
             string db = MakeDb();
             string file = PathOf("out.xml");
-            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlEncoding=iso-8859-1", "/xmlFile=" + file, "/nohead", "/cmd=SELECT 'é' AS v"));
-            string xml = File.ReadAllText(file, Encoding.Latin1);
-            Assert.Equal("<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>\r\n<oledbcmdOutput>\r\n<row>\r\n<item index=\"0\">é</item>\r\n</row>\r\n</oledbcmdOutput>\r\n", xml);
-            Assert.Equal(xml.Length, new FileInfo(file).Length);
+            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlEncoding=windows-1252", "/xmlFile=" + file, "/nohead", "/cmd=SELECT '€' AS v"));
+            byte[] bytes = File.ReadAllBytes(file);
+            string xml = Encoding.Latin1.GetString(bytes);
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"windows-1252\" ?>\r\n<oledbcmdOutput>\r\n<row>\r\n<item index=\"0\">\u0080</item>\r\n</row>\r\n</oledbcmdOutput>\r\n", xml);
+            Assert.Equal(xml.Length, bytes.Length);
             Assert.Equal(xml.Length + " characters written to file '" + file + "'\n", Output);
         }
 
