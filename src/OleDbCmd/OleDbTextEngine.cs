@@ -1327,11 +1327,10 @@ namespace OleDbCmd
                                     break;
                                 case "DBTYPE_LONGVARBINARY":
                                     {
-                                        // Reads at most the first 64000 bytes of a binary field;
-                                        // longer values are cut off.
-                                        var data = new byte[64000];
+                                        // Reads the whole binary field, sized by its length.
+                                        var data = new byte[reader.GetBytes(i, 0, null, 0, 0)];
                                         long x;
-                                        x = reader.GetBytes(i, 0, data, 0, 64000);
+                                        x = reader.GetBytes(i, 0, data, 0, data.Length);
                                         // One file per binary cell, named prefix[row]column.type,
                                         // for example BinData[0]Photo.gif; the cell itself outputs
                                         // that file name.
@@ -1339,9 +1338,11 @@ namespace OleDbCmd
                                         var f = File.Create(item);
                                         var w = new BinaryWriter(f);
                                         // Skips the first BinOffset (default 78) bytes; a value
-                                        // shorter than the offset gives a negative count and the
-                                        // write throws.
-                                        w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                        // no longer than the offset gives an empty file.
+                                        if (x > m_nBinOffset)
+                                        {
+                                            w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                        }
                                         w.Close();
                                         f.Close();
                                         break;
@@ -1420,13 +1421,16 @@ namespace OleDbCmd
                                     break;
                                 case "LONGBINARY":
                                     {
-                                        var data = new byte[64000];
+                                        var data = new byte[reader.GetBytes(i, 0, null, 0, 0)];
                                         long x;
-                                        x = reader.GetBytes(i, 0, data, 0, 64000);
+                                        x = reader.GetBytes(i, 0, data, 0, data.Length);
                                         item = m_sBinPrefix + "[" + l.ToString() + "]" + reader.GetName(i) + "." + m_sBinType;
                                         var f = File.Create(item);
                                         var w = new BinaryWriter(f);
-                                        w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                        if (x > m_nBinOffset)
+                                        {
+                                            w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                        }
                                         w.Close();
                                         f.Close();
                                         break;

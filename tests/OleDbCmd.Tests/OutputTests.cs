@@ -68,9 +68,12 @@ namespace OleDbCmd.Tests
             string db = MakeDb();
             string prefix = PathOf("Bin");
             Assert.Equal(0, Run("/file=" + db, "/binPrefix=" + prefix, "/binType=txt", "/binOffset=2", "/nohead", "/quiet",
-                "/cmd=UPDATE t SET pic = x'0000414243' WHERE id = 1; SELECT pic FROM t ORDER BY id"));
-            Assert.Equal(prefix + "[0]pic.txt\n\n\n", Output);
+                "/cmd=UPDATE t SET pic = x'0000414243' WHERE id = 1; UPDATE t SET pic = x'41' WHERE id = 2; SELECT pic FROM t ORDER BY id"));
+            Assert.Equal(prefix + "[0]pic.txt\n" + prefix + "[1]pic.txt\n\n", Output);
             Assert.Equal("ABC", File.ReadAllText(prefix + "[0]pic.txt"));
+            Assert.Equal(0, new FileInfo(prefix + "[1]pic.txt").Length);
+            Assert.Equal(0, Run("/file=" + db, "/binPrefix=" + prefix, "/quiet", "/cmd=UPDATE t SET pic = zeroblob(70000) WHERE id = 1; SELECT pic FROM t WHERE id = 1"));
+            Assert.Equal(70000 - 78, new FileInfo(prefix + "[0]pic.gif").Length);
         }
     }
 }
