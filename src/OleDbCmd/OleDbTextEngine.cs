@@ -1267,11 +1267,12 @@ namespace OleDbCmd
                 }
                 else
                 {
-                    // append is false, so each statement overwrites the file; only the last
-                    // statement's result remains, while the returned text reports every write.
-                    StreamWriter w = new StreamWriter(m_sOutputFile, false, System.Text.Encoding.GetEncoding(m_sOutputEncoding));
+                    // The first statement written to a file overwrites it; later ones are
+                    // appended, so the file holds every statement's result.
+                    StreamWriter w = new StreamWriter(m_sOutputFile, m_sOutputFile == m_sOutputFileWritten, System.Text.Encoding.GetEncoding(m_sOutputEncoding));
                     w.Write(m_ResultBuffer);
                     w.Close();
+                    m_sOutputFileWritten = m_sOutputFile;
                     sTotal = sTotal + m_ResultBuffer.Length.ToString() + " characters written to file '" + m_sOutputFile + "'";
                 }
                 sStatement = GetNextStatement(sqlCommands, ref i);
@@ -1586,6 +1587,7 @@ namespace OleDbCmd
         private string m_sXmlRow = "row";
         private string m_sXmlItem = "item";
         private string m_sOutputFile = "";
+        private string m_sOutputFileWritten;
 
     }
 }

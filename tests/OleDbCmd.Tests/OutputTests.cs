@@ -36,12 +36,14 @@ namespace OleDbCmd.Tests
         {
             string db = MakeDb();
             string file = PathOf("out.xml");
-            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlEncoding=windows-1252", "/xmlFile=" + file, "/nohead", "/cmd=SELECT '€' AS v"));
+            Assert.Equal(0, Run("/file=" + db, "/XML", "/xmlEncoding=windows-1252", "/xmlFile=" + file, "/nohead", "/cmd=SELECT '€' AS v; SELECT 2 AS w"));
             byte[] bytes = File.ReadAllBytes(file);
             string xml = Encoding.Latin1.GetString(bytes);
-            Assert.Equal("<?xml version=\"1.0\" encoding=\"windows-1252\" ?>\r\n<oledbcmdOutput>\r\n<row>\r\n<item index=\"0\">\u0080</item>\r\n</row>\r\n</oledbcmdOutput>\r\n", xml);
+            string doc = "<?xml version=\"1.0\" encoding=\"windows-1252\" ?>\r\n<oledbcmdOutput>\r\n<row>\r\n<item index=\"0\">V</item>\r\n</row>\r\n</oledbcmdOutput>\r\n";
+            Assert.Equal(doc.Replace("V", "\u0080") + doc.Replace("V", "2"), xml);
             Assert.Equal(xml.Length, bytes.Length);
-            Assert.Equal(xml.Length + " characters written to file '" + file + "'\n", Output);
+            string written = doc.Length + " characters written to file '" + file + "'";
+            Assert.Equal(written + written + "\n", Output);
         }
 
         [Fact]
