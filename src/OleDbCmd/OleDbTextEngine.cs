@@ -1171,6 +1171,7 @@ namespace OleDbCmd
             {
                 nPos += 1;
             }
+            nStart = nPos;
 
             // A semicolon inside single or double quotes does not end the statement; each quote
             // kind is ignored while inside the other. A doubled quote toggles twice, so it stays
@@ -1208,8 +1209,8 @@ namespace OleDbCmd
             {
                 nPos += 1;
             }
-            // Returns text from the original start, so skipped leading semicolons are kept; at end
-            // of input this is "" or only semicolons. Example: "a;b" gives "a;" then "b".
+            // Returns text from after the skipped leading semicolons; at end of input this is "".
+            // Example: "a;;b" gives "a;" then "b".
             return sqlCommands.Substring(nStart, nPos - nStart);
         }
         //---------------------------------------------------

@@ -67,7 +67,7 @@ namespace OleDbCmd.Tests
         public void CmdRunsEachStatementSplitOutsideQuotes()
         {
             string db = MakeDb();
-            Assert.Equal(0, Run("/file=" + db, "/cmd=UPDATE t SET name = 'c;d' WHERE id = 2; SELECT id, name FROM t;; CREATE TABLE u (x INT)"));
+            Assert.Equal(0, Run("/file=" + db, "/cmd=UPDATE t SET name = 'c;d' WHERE id = 2; SELECT id, name FROM t;; CREATE TABLE u (x INT);;"));
             Assert.Equal("[1 record(s) affected]\nid\tname\n1\ta;b\n2\tc;d\n[2 row(s)]\n[0 record(s) affected]\n\n", Output);
         }
 
