@@ -135,7 +135,7 @@ namespace OleDbCmd
 
 				try
 				{
-					sResult = engine.ExecuteSQL(sCmd.Trim());
+					sResult = engine.ExecuteSQL(sCmd.Trim().TrimEnd(sDelim.ToCharArray()));
 					Console.WriteLine(sResult);
 				}
 				catch(Exception ex)

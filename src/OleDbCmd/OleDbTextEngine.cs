@@ -1225,9 +1225,9 @@ namespace OleDbCmd
             i = 0;
             sStatement = GetNextStatement(sqlCommands, ref i);
 
-            // Stops at the first empty statement, which only happens at end of input because
-            // leading semicolons are consumed.
-            while (!string.IsNullOrEmpty(sStatement))
+            // Stops at the first empty or blank statement, which only happens at end of input
+            // because leading semicolons are consumed.
+            while (!string.IsNullOrWhiteSpace(sStatement))
             {
                 try
                 {

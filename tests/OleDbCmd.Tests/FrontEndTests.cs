@@ -104,9 +104,11 @@ namespace OleDbCmd.Tests
         public void InteractiveModeGoesOnAfterAnErrorUntilQuit()
         {
             string db = MakeDb();
-            Assert.Equal(0, RunTyping("SELECT nothing;\nSELECT id\nFROM t WHERE id = 2;\nBYE\nSELECT 1;\n", "/file=" + db));
+            Assert.Equal(0, RunTyping("SELECT nothing;\nSELECT id\nFROM t WHERE id = 2; ;\nBYE\nSELECT 1;\n", "/file=" + db));
             Assert.EndsWith("> > .. id\n2\n[1 row(s)]\n\n> ", Output);
-            Assert.StartsWith("Could not execute command 'SELECT nothing;'", Error);
+            Assert.StartsWith("Could not execute command 'SELECT nothing': ", Error);
+            Assert.Equal(0, RunTyping("SELECT id FROM t WHERE id = 1 /\nQUIT\n", "/file=" + db, "/delim=/"));
+            Assert.EndsWith("> id\n1\n[1 row(s)]\n\n> ", Output);
         }
 
         [Fact]
