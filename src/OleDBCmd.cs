@@ -313,12 +313,12 @@ public class OleDbTextEngine {
 
 
             if (bCSV) {
-                // Embedded quotes are doubled first, but the value is wrapped in quotes only if it
-                // contains a comma. For example, a"b becomes a""b and stays unquoted, while a,"b
-                // becomes "a,""b".
+                // Embedded quotes are doubled first, and the value is wrapped in quotes if it
+                // contains a comma, a quote or a line break. For example, a"b becomes "a""b", and
+                // a,"b becomes "a,""b".
                 if (myVal.Contains("\""))
                     myVal = myVal.Replace("\"","\"\"");
-                 if (myVal.Contains(","))
+                 if (myVal.Contains(",") || myVal.Contains("\"") || myVal.Contains("\r") || myVal.Contains("\n"))
                     myVal = "\"" + myVal + "\"";
             }
 

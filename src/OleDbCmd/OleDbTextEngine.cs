@@ -412,14 +412,13 @@ namespace OleDbCmd
             switch (m_OutputMode)
             {
                 case E_OutputMode.OutputCSV:// if need be, change all " to "" + enclose in 
-                    // CSV escaping doubles every quote, but wraps the field in quotes only when it
-                    // contains the separator; a value with a quote or newline and no separator
-                    // stays unwrapped.
+                    // CSV escaping doubles every quote, and wraps the field in quotes when it
+                    // contains the separator, a quote or a line break.
                     if (sOutput.IndexOf(m_sQuote) >= 0)
                     {
                         sOutput = sOutput.Replace(m_sQuote, (m_sQuote + m_sQuote));
                     }
-                    if (sOutput.IndexOf(m_sSep) >= 0)
+                    if (sOutput.IndexOf(m_sSep) >= 0 || sOutput.IndexOf(m_sQuote) >= 0 || sOutput.IndexOfAny(new char[] { '\r', '\n' }) >= 0)
                     {
                         sOutput = m_sQuote + sOutput + m_sQuote;
                     }

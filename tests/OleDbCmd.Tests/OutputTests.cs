@@ -11,7 +11,12 @@ namespace OleDbCmd.Tests
         {
             string db = MakeDb();
             Assert.Equal(0, Run("/file=" + db, "/CSV", "/sep=;", "/cmd=SELECT id, name FROM t"));
-            Assert.Equal("id;name\n1;\"a;b\"\n2;x,\"\"y\"\"\n[2 row(s)]\n\n", Output);
+            Assert.Equal("id;name\n1;\"a;b\"\n2;\"x,\"\"y\"\"\"\n[2 row(s)]\n\n", Output);
+            // The earlier version of the engine, which the front end does not start.
+            var earlier = new global::OleDbTextEngine();
+            earlier.Open("Data Source=" + db, false);
+            Assert.Equal("q\r\n\"say \"\"hi\"\"\"\r\n", earlier.ExecuteSQL("SELECT 'say \"hi\"' AS q", true, true, false));
+            earlier.Close();
         }
 
         [Fact]
