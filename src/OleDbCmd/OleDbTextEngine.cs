@@ -869,9 +869,12 @@ namespace OleDbCmd
                                 {
                                     var m1 = matchColl1[0];
                                     sCode = GetDelimitedName(m1.Groups[2].Value);
-                                    // Values are stored as matched text, including the quotes of a
-                                    // quoted value.
+                                    // A quoted value is stored without its quotes.
                                     sValue = m1.Groups[3].Value;
+                                    if (sValue.StartsWith("'"))
+                                    {
+                                        sValue = sValue.Substring(1, sValue.Length - 2);
+                                    }
                                     if (InADOPropCollection(catalog.Tables[sName].Properties, sCode))
                                     {
                                         catalog.Tables[sName].Properties[sCode].Value = sValue;
@@ -908,6 +911,10 @@ namespace OleDbCmd
                                     sCommand = GetDelimitedName(m1.Groups[4].Value);
                                     sCode = GetDelimitedName(m1.Groups[2].Value);
                                     sValue = m1.Groups[3].Value;
+                                    if (sValue.StartsWith("'"))
+                                    {
+                                        sValue = sValue.Substring(1, sValue.Length - 2);
+                                    }
                                     if (InADOColumnsCollection(catalog.Tables[sName].Columns, sCommand))
                                     {
                                         if (InADOPropCollection(catalog.Tables[sName].Columns[sCommand].Properties, sCode))

@@ -39,6 +39,9 @@ namespace OleDbCmd.Tests
             Assert.Equal(0, Extended(db, "CREATE TABLE w (Col2 TEXT); ALTER PROPERTYOFTABLE w AS SET Description = 'a table'; "
                 + "ALTER PROPERTYOFFIELDIN w AS SET [Description] = 'x' FOR Col2"));
             Assert.Equal("[0 record(s) affected]\n\n", Output);
+            // The stand-in keeps the values in its table ADOX_Catalog.
+            Assert.Equal(0, Run("/file=" + db, "/nohead", "/quiet", "/cmd=SELECT Value FROM ADOX_Catalog WHERE Object = 'w' AND Property = 'Description' ORDER BY Field"));
+            Assert.Equal("a table\nx\n\n", Output);
             Assert.Equal(0, Extended(db, "ALTER PROPERTYOFTABLE w AS SET Size = 2; ALTER PROPERTYOFFIELDIN w AS SET Size = 2 FOR Col2; "
                 + "ALTER PROPERTYOFFIELDIN w AS SET Description = 2 FOR Col3; ALTER PROPERTYOFTABLE none AS SET Description = 2"));
             Assert.Equal("Property of Table w not found: SET Size = 2 failed!"
