@@ -282,7 +282,7 @@ public class OleDbTextEngine {
       int i=0;
 
       OleDbCommand cmd = new OleDbCommand(sql,con);
-      OleDbDataReader dataReader = cmd.ExecuteReader();
+      using OleDbDataReader dataReader = cmd.ExecuteReader();
 
 
       // Did it return rows?
@@ -347,7 +347,7 @@ public class OleDbTextEngine {
             result = result + "[" + dataReader.RecordsAffected + " record(s) affected]\n";
       }
 
-      // The reader is closed only on success; on an exception it stays open.
+      // The reader is closed here, or by its using declaration when an exception leaves the block.
       dataReader.Close();
 
     }

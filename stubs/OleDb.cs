@@ -59,7 +59,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbDataReader
+    public class OleDbDataReader : IDisposable
     {
         private readonly SqliteDataReader m_Reader;
         private readonly int m_nRecordsAffected;
@@ -117,6 +117,11 @@ namespace System.Data.OleDb
         public void Close()
         {
             m_Reader.Close();
+        }
+
+        public void Dispose()
+        {
+            m_Reader.Dispose();
         }
     }
 }

@@ -1291,7 +1291,7 @@ namespace OleDbCmd
             // start by clearing results buffer
             ClearResultsBuffer();
             var cmd = new OleDbCommand(sql, m_conOleDb);
-            var reader = cmd.ExecuteReader();
+            using var reader = cmd.ExecuteReader();
             int i;
             // With EmitEmptyTable a non-query still gets a header built from FieldCount, which is
             // 0 for such statements.
@@ -1390,7 +1390,7 @@ namespace OleDbCmd
             // start by clearing results buffer
             ClearResultsBuffer();
             var cmd = new OdbcCommand(sql, m_conOdbc);
-            var reader = cmd.ExecuteReader();
+            using var reader = cmd.ExecuteReader();
             int i;
             if (reader.HasRows || m_bEmitEmptyTable)
             {
