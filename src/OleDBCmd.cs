@@ -89,7 +89,8 @@ class MainCls {
         // Input is prefixed with a space, so sCmd is never empty after the first read; QUIT, BYE
         // or EXIT are recognised only when typed as the first line of a statement, since later
         // lines are appended to earlier ones.
-        Console.Write(prompt); sCmd = sCmd + " " + Console.ReadLine().Trim();
+        Console.Write(prompt); String sLine = Console.ReadLine(); if (sLine == null) return;
+        sCmd = sCmd + " " + sLine.Trim();
         if (sCmd.Trim().ToUpper() == "QUIT" || sCmd.Trim().ToUpper() == "BYE" || sCmd.Trim().ToUpper() == "EXIT") {
           return;
         }

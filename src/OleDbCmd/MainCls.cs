@@ -76,7 +76,7 @@ namespace OleDbCmd
 						if (line.TrimStart().StartsWith("--? ")) 
 						{
 							Console.WriteLine(line.TrimStart().Substring(4) + "\r\nPress any key to proceed");
-							Console.Read();	
+							Console.ReadLine();	
 						}
 					}	
 					else
@@ -123,9 +123,11 @@ namespace OleDbCmd
 				do
 				{
 					Console.Write(prompt);
-					// ReadLine returns null at end of input, which makes Trim throw here. That
-					// exception is caught in Main and gives exit code 2.
-					sCmd += " " + Console.ReadLine().Trim();
+					// ReadLine returns null at end of input, which ends the program as QUIT does.
+					String sLine = Console.ReadLine();
+					if (sLine == null)
+						return;
+					sCmd += " " + sLine.Trim();
 					// The quit words are checked against everything typed so far for this command.
 					// Typing "quit" after a partial command line therefore does not exit.
 					if (sCmd.Trim().ToUpper() == "QUIT" || sCmd.Trim().ToUpper() == "BYE" || sCmd.Trim().ToUpper() == "EXIT") 
