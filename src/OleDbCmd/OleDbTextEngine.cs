@@ -1002,8 +1002,7 @@ namespace OleDbCmd
                                     if (InADOColumnsCollection(catalog.Tables[sName].Columns, sField))
                                     {
                                         string sData;
-                                        // Lines are joined with "\n", so original CRLF line ends
-                                        // become LF and the text always ends with a newline.
+                                        // The file's text as it is, line ends included.
                                         sData = ReadFileText(sFile);
                                         var rs = default(ADODB.Recordset);
                                         rs = new ADODB.Recordset();
@@ -1011,8 +1010,14 @@ namespace OleDbCmd
                                         // Update changes only the current, first matching row;
                                         // with no match it throws.
                                         rs.Open("SELECT [" + sField + "] FROM [" + sName + "] WHERE " + sKey, m_conAdoDb, ADODB.CursorTypeEnum.adOpenDynamic, ADODB.LockTypeEnum.adLockPessimistic, -1);
-                                        rs.Update(sField, sData);
-                                        rs.Close();
+                                        try
+                                        {
+                                            rs.Update(sField, sData);
+                                        }
+                                        finally
+                                        {
+                                            rs.Close();
+                                        }
                                     }
                                     else
                                     {
@@ -1544,11 +1549,7 @@ namespace OleDbCmd
             sText = "";
             using (var r = new StreamReader(sFile))
             {
-                string sLine;
-                while (((sLine = r.ReadLine()) != null))
-                {
-                    sText += sLine + "\n";
-                }
+                sText = r.ReadToEnd();
             }
             return sText;
         }

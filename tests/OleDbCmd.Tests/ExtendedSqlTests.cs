@@ -55,8 +55,8 @@ namespace OleDbCmd.Tests
         {
             string db = MakeDb();
             File.WriteAllText(PathOf("note.txt"), "one\r\ntwo");
-            Assert.Equal(0, Extended(db, "ALTER TABLEFIELD t AS SET name = FILE '" + PathOf("note.txt") + "' WHERE {id = 2}; SELECT name FROM t WHERE id = 2"));
-            Assert.Equal("name\none\ntwo\n\n[1 row(s)]\n\n", Output);
+            Assert.Equal(0, Extended(db, "ALTER TABLEFIELD t AS SET name = FILE '" + PathOf("note.txt") + "' WHERE {id = 2}; SELECT replace(name, char(13), 'CR') AS name FROM t WHERE id = 2"));
+            Assert.Equal("name\noneCR\ntwo\n[1 row(s)]\n\n", Output);
             Assert.Equal(2, Extended(db, "ALTER TABLEFIELD t AS SET name = FILE '" + PathOf("note.txt") + "' WHERE {id = 3}"));
         }
 
