@@ -12,7 +12,7 @@ namespace OleDbCmd
     public class OleDbTextEngine
     {
         // Pattern for extended SQL commands
-        private const string c_sExtendedSQLPattern = @"^\s*(SHOW)\s+(TABLES|LINKEDTABLES|VIEWS|PROCEDURES)\s*;|(CREATE|ALTER|DROP)\s+(TABLE|VIEW|PROCEDURE|PROPERTYOFTABLE|PROPERTYOFFIELDIN|LINKEDTABLE|TABLEFIELD)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)(\s+AS\s+|)\s*(.*);";
+        private const string c_sExtendedSQLPattern = @"^\s*(SHOW)\s+(TABLES|LINKEDTABLES|VIEWS|PROCEDURES)\s*;|^\s*(CREATE|ALTER|DROP)\s+(TABLE|VIEW|PROCEDURE|PROPERTYOFTABLE|PROPERTYOFFIELDIN|LINKEDTABLE|TABLEFIELD)\s+(\[[A-Za-z_][ A-Za-z0-9_]*\]|[A-Za-z_][A-Za-z0-9_]*)(\s+AS\s+|)\s*(.*);";
         // Specalized Pattern for CREATE/ALTER TABLE/VIEW (needed in order to exclude these as extended commands)
         private const string c_sCreateTableSQLPattern = @"^\s*(CREATE|ALTER)\s+(TABLE|VIEW)\s+.*;";
 
@@ -1097,8 +1097,7 @@ namespace OleDbCmd
             }
             else
             {
-                // Reached when the pattern matches zero times or more than once; a second
-                // statement-shaped match inside the text also lands here.
+                // Reached when the pattern, anchored at the start, does not match.
                 throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
             }
         }

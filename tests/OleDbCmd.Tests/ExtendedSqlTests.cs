@@ -64,8 +64,8 @@ namespace OleDbCmd.Tests
         public void DropChecksExistenceOnlyWhenAsked()
         {
             string db = MakeDb();
-            Assert.Equal(0, Extended(db, "DROP TABLE gone IF EXISTS; DROP VIEW gone IF EXISTS; DROP TABLE t IF EXISTS; SHOW TABLES"));
-            Assert.Equal("TABLE gone not found.VIEW gone not found.TABLE t deleted.\n", Output);
+            Assert.Equal(0, Extended(db, "UPDATE t SET name = 'drop table t' WHERE id = 1; DROP TABLE gone IF EXISTS; DROP VIEW gone IF EXISTS; DROP TABLE t IF EXISTS; SHOW TABLES"));
+            Assert.Equal("[1 record(s) affected]\nTABLE gone not found.VIEW gone not found.TABLE t deleted.\n", Output);
             Assert.Equal(2, Extended(db, "DROP PROCEDURE gone"));
             Assert.StartsWith("Could not execute command 'DROP PROCEDURE gone': error ", Error);
         }
