@@ -4,8 +4,7 @@ using System.IO;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System;
-using Important_ApplicationException = System.ApplicationException;
-using Important_ConstraintException = System.Data.ConstraintException;
+using System.Data;
 
 namespace OleDbCmd
 {
@@ -527,7 +526,7 @@ namespace OleDbCmd
             }
             catch (System.Exception e)
             {
-                throw new Important_ApplicationException("Database " + connectStr + " could not be created " + e.Message);
+                throw new ApplicationException("Database " + connectStr + " could not be created " + e.Message);
             }
             return sResult;
         }
@@ -569,7 +568,7 @@ namespace OleDbCmd
             }
             catch (System.Exception e)
             {
-                throw new Important_ApplicationException("Could not open connection to '" + connectStr + "': " + e.Message);
+                throw new ApplicationException("Could not open connection to '" + connectStr + "': " + e.Message);
             }
             return sResult;
         }
@@ -737,7 +736,7 @@ namespace OleDbCmd
 
                                 break;
                             default:
-                                throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                                throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                         }
                         break;
 
@@ -763,7 +762,7 @@ namespace OleDbCmd
                             }
                             else
                             {
-                                throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                                throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                             }
                             AddResultString(sType + " " + sName + " created");
                             break;
@@ -806,7 +805,7 @@ namespace OleDbCmd
                                 }
                                 else
                                 {
-                                    throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
+                                    throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
                                 }
                             }
                             else
@@ -819,7 +818,7 @@ namespace OleDbCmd
                         }
                         else
                         {
-                            throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                            throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                         }
 
                     //------------------------------------------------
@@ -886,7 +885,7 @@ namespace OleDbCmd
                                 }
                                 else
                                 {
-                                    throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
+                                    throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
                                 }
                             }
                             else
@@ -933,7 +932,7 @@ namespace OleDbCmd
                                 }
                                 else
                                 {
-                                    throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
+                                    throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
                                 }
                             }
                             else
@@ -971,7 +970,7 @@ namespace OleDbCmd
                                 }
                                 else
                                 {
-                                    throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
+                                    throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
                                 }
                             }
                             else
@@ -1026,7 +1025,7 @@ namespace OleDbCmd
                                 }
                                 else
                                 {
-                                    throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
+                                    throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + m.Groups[n + 4].Value + "'");
                                 }
                             }
                             else
@@ -1037,7 +1036,7 @@ namespace OleDbCmd
                         }
                         else
                         {
-                            throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                            throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                         }
 
                     //------------------------------------------------
@@ -1087,18 +1086,18 @@ namespace OleDbCmd
                         }
                         else
                         {
-                            throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                            throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                         }
                         AddResultString(sType + " " + sName + sStatus);
                         break;
                     default:
-                        throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                        throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
                 }
             }
             else
             {
                 // Reached when the pattern, anchored at the start, does not match.
-                throw new Important_ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
+                throw new ConstraintException("Attempt to execute non-conforming extended SQL '" + sql + "'");
             }
         }
         private bool InADOViewCollection(ADOX.Views col, string sName)
@@ -1264,7 +1263,7 @@ namespace OleDbCmd
                     // Wraps every failure, including constraint errors from extended commands, so
                     // the caller always gets ApplicationException with the statement text.
                     var sMsg = "Could not execute command '" + sStatement + "': error " + E.GetType().ToString() + " - " + E.Message;
-                    throw new Important_ApplicationException(sMsg);
+                    throw new ApplicationException(sMsg);
                 }
                 // Flushing before reading m_ResultBuffer is safe because Flush only reopens the
                 // connections.
@@ -1500,7 +1499,7 @@ namespace OleDbCmd
             }
             catch (System.Exception E)
             {
-                throw new Important_ApplicationException("Could not close connection: " + E.Message);
+                throw new ApplicationException("Could not close connection: " + E.Message);
             }
             return "Connection closed\n";
         }
@@ -1531,7 +1530,7 @@ namespace OleDbCmd
             }
             catch (System.Exception E)
             {
-                throw new Important_ApplicationException("Could not flush connection: " + E.Message);
+                throw new ApplicationException("Could not flush connection: " + E.Message);
             }
             return "Connection flushed\n";
         }
