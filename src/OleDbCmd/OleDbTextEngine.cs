@@ -518,8 +518,7 @@ namespace OleDbCmd
             string sResult = "";
             try
             {
-                var cat = default(ADOX.Catalog);
-                cat = new ADOX.Catalog();
+                var cat = new ADOX.Catalog();
                 cat.Create(connectStr);
                 sResult = "Database " + connectStr + " Created Successfully";
                 cat = null;
@@ -612,8 +611,8 @@ namespace OleDbCmd
         public void DoExtendedSQL(string sql)
         {
             // start by clearing results buffer (in case statement displays stuff)
-            var res = default(Regex);
-            var matchColl = default(MatchCollection);
+            Regex res;
+            MatchCollection matchColl;
             string sName;
             string sType;
             string sCommand;
@@ -641,8 +640,7 @@ namespace OleDbCmd
                 sType = m.Groups[n + 1].Value.ToUpper();
                 sName = GetDelimitedName(m.Groups[n + 2].Value);
 
-                var catalog = default(ADOX.Catalog);
-                catalog = new ADOX.Catalog();
+                var catalog = new ADOX.Catalog();
                 catalog.ActiveConnection = m_conAdoDb;
 
                 switch (sCommand)
@@ -712,8 +710,7 @@ namespace OleDbCmd
                             case "PROCEDURES":
                                 foreach (ADOX.Procedure proc in catalog.Procedures)
                                 {
-                                    var Cmd = default(ADODB.Command);
-                                    Cmd = (ADODB.Command)proc.Command;
+                                    var Cmd = (ADODB.Command)proc.Command;
                                     AddResultString("CREATE PROCEDURE [" + proc.Name + "]");
                                     EndResultLine();
                                     if (Cmd.Parameters.Count > 0)
@@ -749,8 +746,7 @@ namespace OleDbCmd
                             // sType = view or procedure
                             // sName = name
                             // sCommand = SQL command text
-                            var newCmd = default(ADODB.Command);
-                            newCmd = new ADODB.Command();
+                            var newCmd = new ADODB.Command();
                             newCmd.CommandText = m.Groups[n + 4].Value;
                             if (sType == "VIEW")
                             {
@@ -830,7 +826,7 @@ namespace OleDbCmd
                             // sType = view or procedure
                             // sName = name
                             // sCommand = SQL command text
-                            var updCmd = default(ADODB.Command);
+                            ADODB.Command updCmd;
                             if (sType == "VIEW")
                             {
                                 // A missing view or procedure throws from the ADOX indexer; there
@@ -1003,8 +999,7 @@ namespace OleDbCmd
                                         string sData;
                                         // The file's text as it is, line ends included.
                                         sData = ReadFileText(sFile);
-                                        var rs = default(ADODB.Recordset);
-                                        rs = new ADODB.Recordset();
+                                        var rs = new ADODB.Recordset();
                                         // A pessimistic, dynamic cursor allows updating in place.
                                         // Update changes only the current, first matching row;
                                         // with no match it throws.
