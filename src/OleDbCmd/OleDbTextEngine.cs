@@ -1311,7 +1311,7 @@ namespace OleDbCmd
                     EndResultLine();
                 }
 
-                int l = 0;
+                int nRow = 0;
                 while (reader.Read())
                 {
                     StartResultRow();
@@ -1335,19 +1335,19 @@ namespace OleDbCmd
                                     {
                                         // Reads the whole binary field, sized by its length.
                                         var data = new byte[reader.GetBytes(i, 0, null, 0, 0)];
-                                        long x;
-                                        x = reader.GetBytes(i, 0, data, 0, data.Length);
+                                        long nBytes;
+                                        nBytes = reader.GetBytes(i, 0, data, 0, data.Length);
                                         // One file per binary cell, named prefix[row]column.type,
                                         // for example BinData[0]Photo.gif; the cell itself outputs
                                         // that file name.
-                                        item = m_sBinPrefix + "[" + l.ToString() + "]" + reader.GetName(i) + "." + m_sBinType;
+                                        item = m_sBinPrefix + "[" + nRow.ToString() + "]" + reader.GetName(i) + "." + m_sBinType;
                                         var f = File.Create(item);
                                         var w = new BinaryWriter(f);
                                         // Skips the first BinOffset (default 78) bytes; a value
                                         // no longer than the offset gives an empty file.
-                                        if (x > m_nBinOffset)
+                                        if (nBytes > m_nBinOffset)
                                         {
-                                            w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                            w.Write(data, m_nBinOffset, (int)(nBytes - m_nBinOffset));
                                         }
                                         w.Close();
                                         f.Close();
@@ -1365,13 +1365,13 @@ namespace OleDbCmd
                         }
                     }
                     EndResultRow();
-                    l += 1;
+                    nRow += 1;
                 }
                 if (!m_bSilent)
                 {
                     // Row counts are written only when not silent; setting XML mode turns on
                     // silent so the XML document stays well formed.
-                    AddResultString("[" + l + " row(s)]\n");
+                    AddResultString("[" + nRow + " row(s)]\n");
                 }
                 EndResultsBuffer();
             }
@@ -1408,7 +1408,7 @@ namespace OleDbCmd
                     EndResultLine();
                 }
 
-                int l = 0;
+                int nRow = 0;
                 while (reader.Read())
                 {
                     StartResultRow();
@@ -1428,14 +1428,14 @@ namespace OleDbCmd
                                 case "LONGBINARY":
                                     {
                                         var data = new byte[reader.GetBytes(i, 0, null, 0, 0)];
-                                        long x;
-                                        x = reader.GetBytes(i, 0, data, 0, data.Length);
-                                        item = m_sBinPrefix + "[" + l.ToString() + "]" + reader.GetName(i) + "." + m_sBinType;
+                                        long nBytes;
+                                        nBytes = reader.GetBytes(i, 0, data, 0, data.Length);
+                                        item = m_sBinPrefix + "[" + nRow.ToString() + "]" + reader.GetName(i) + "." + m_sBinType;
                                         var f = File.Create(item);
                                         var w = new BinaryWriter(f);
-                                        if (x > m_nBinOffset)
+                                        if (nBytes > m_nBinOffset)
                                         {
-                                            w.Write(data, m_nBinOffset, (int)(x - m_nBinOffset));
+                                            w.Write(data, m_nBinOffset, (int)(nBytes - m_nBinOffset));
                                         }
                                         w.Close();
                                         f.Close();
@@ -1453,11 +1453,11 @@ namespace OleDbCmd
                         }
                     }
                     EndResultRow();
-                    l += 1;
+                    nRow += 1;
                 }
                 if (!m_bSilent)
                 {
-                    AddResultString("[" + l + " row(s)]\n");
+                    AddResultString("[" + nRow + " row(s)]\n");
                 }
                 EndResultsBuffer();
             }
