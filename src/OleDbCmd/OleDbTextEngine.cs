@@ -617,7 +617,7 @@ namespace OleDbCmd
             string sType;
             string sCommand;
             string sTable;
-            string sCode;
+            string sProperty;
             string sConn;
             ADOX.Table newAdoTable;
             string sValue;
@@ -863,16 +863,16 @@ namespace OleDbCmd
                                 if (matchColl1.Count == 1)
                                 {
                                     var m1 = matchColl1[0];
-                                    sCode = GetDelimitedName(m1.Groups[2].Value);
+                                    sProperty = GetDelimitedName(m1.Groups[2].Value);
                                     // A quoted value is stored without its quotes.
                                     sValue = m1.Groups[3].Value;
                                     if (sValue.StartsWith("'"))
                                     {
                                         sValue = sValue.Substring(1, sValue.Length - 2);
                                     }
-                                    if (InADOPropCollection(catalog.Tables[sName].Properties, sCode))
+                                    if (InADOPropCollection(catalog.Tables[sName].Properties, sProperty))
                                     {
-                                        catalog.Tables[sName].Properties[sCode].Value = sValue;
+                                        catalog.Tables[sName].Properties[sProperty].Value = sValue;
                                     }
                                     else
                                     {
@@ -895,7 +895,7 @@ namespace OleDbCmd
                             // Alter Property of field in table: Pattern: ^\s*(U:SET)\s+(Name)\s*\=\s*(Value)\s+(FOR)\s+(Name)\s*$  
                             // sType = PROPERTYOFFIELDIN
                             // sName = The object name that we are altering
-                            // sCommand = SQL command text
+                            // sColumn = the column whose property is set
                             if (InADOTableCollection(catalog.Tables, sName))
                             {
                                 var res1 = new Regex(c_sPropertyOfFieldInSQLPattern, RegexOptions.IgnoreCase);
@@ -903,27 +903,27 @@ namespace OleDbCmd
                                 if (matchColl1.Count == 1)
                                 {
                                     var m1 = matchColl1[0];
-                                    sCommand = GetDelimitedName(m1.Groups[4].Value);
-                                    sCode = GetDelimitedName(m1.Groups[2].Value);
+                                    var sColumn = GetDelimitedName(m1.Groups[4].Value);
+                                    sProperty = GetDelimitedName(m1.Groups[2].Value);
                                     sValue = m1.Groups[3].Value;
                                     if (sValue.StartsWith("'"))
                                     {
                                         sValue = sValue.Substring(1, sValue.Length - 2);
                                     }
-                                    if (InADOColumnsCollection(catalog.Tables[sName].Columns, sCommand))
+                                    if (InADOColumnsCollection(catalog.Tables[sName].Columns, sColumn))
                                     {
-                                        if (InADOPropCollection(catalog.Tables[sName].Columns[sCommand].Properties, sCode))
+                                        if (InADOPropCollection(catalog.Tables[sName].Columns[sColumn].Properties, sProperty))
                                         {
-                                            catalog.Tables[sName].Columns[sCommand].Properties[sCode].Value = sValue;
+                                            catalog.Tables[sName].Columns[sColumn].Properties[sProperty].Value = sValue;
                                         }
                                         else
                                         {
-                                            AddResultString("Column [" + sCommand + "] in Table [" + sName + "] does not have Property [" + sCode + "]: " + m.Groups[n + 4].Value + " failed!");
+                                            AddResultString("Column [" + sColumn + "] in Table [" + sName + "] does not have Property [" + sProperty + "]: " + m.Groups[n + 4].Value + " failed!");
                                         }
                                     }
                                     else
                                     {
-                                        AddResultString("Column [" + sCommand + "] not in Table [" + sName + "]: " + m.Groups[n + 4].Value + " failed!");
+                                        AddResultString("Column [" + sColumn + "] not in Table [" + sName + "]: " + m.Groups[n + 4].Value + " failed!");
                                     }
                                 }
                                 else
