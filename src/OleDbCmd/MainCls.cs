@@ -28,12 +28,9 @@ namespace OleDbCmd
 						
 		static void Usage(String sError)
 		{
-			TextWriter error = Console.Error;
-			{
-				if (sError != "")
-					error.WriteLine( sError );
-				error.WriteLine( TextResource("Usage").Replace("%1", System.Diagnostics.Process.GetCurrentProcess().ProcessName));
-			}
+			if (sError != "")
+				Console.Error.WriteLine( sError );
+			Console.Error.WriteLine( TextResource("Usage").Replace("%1", System.Diagnostics.Process.GetCurrentProcess().ProcessName));
 		}
 
 		static void Version()
@@ -142,10 +139,7 @@ namespace OleDbCmd
 				}
 				catch(Exception ex)
 				{
-					TextWriter error = Console.Error;
-					{
-						error.WriteLine(ex.Message);
-					}
+					Console.Error.WriteLine(ex.Message);
 				}
 			}
 		}
