@@ -40,9 +40,9 @@ class MainCls {
     {
         Console.WriteLine("Opening script file " + batchFileName);
     }
-    using (StreamReader sieReader = new StreamReader(batchFileName, System.Text.Encoding.Default)) {
+    using (StreamReader reader = new StreamReader(batchFileName, System.Text.Encoding.Default)) {
       sCmd = ""; if (!bSilent) prompt = "> ";
-      while ((sLine = sieReader.ReadLine()) != null) {
+      while ((sLine = reader.ReadLine()) != null) {
         if (!bSilent) {
           Console.WriteLine(prompt + sLine);
           prompt = ".. ";
