@@ -1560,8 +1560,8 @@ namespace OleDbCmd
         /// <summary>
         /// The default Boolean output is 0 and 1.
         /// </summary>
-        private string m_sFalseString = Convert.ToInt32(false).ToString();
-        private string m_sTrueString = Convert.ToInt32(true).ToString();
+        private string m_sFalseString = "0";
+        private string m_sTrueString = "1";
         private string m_sQuote = "\"";
         private string m_sSep = ",";
         private string m_sBinPrefix = "BinData";
